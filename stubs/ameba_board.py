@@ -107,6 +107,7 @@ class Board:
     def command(self, c):
         op = c[0]
         address = int.from_bytes(c[1:4], "little")
+        register = int.from_bytes(c[1:5], "little")
         if op == BAUDSET:
             self.say("baudset %d" % c[1])
             self.reply([ACK])
@@ -150,12 +151,12 @@ class Board:
             self.say("writestatus 0x%02x" % c[1])
             self.reply([ACK])
         elif op == TXREG:
-            self.regs[int.from_bytes(c[1:5], "little")] = c[5:9]
-            self.say("txreg 0x%08x" % int.from_bytes(c[1:5], "little"))
+            self.regs[register] = c[5:9]
+            self.say("txreg 0x%08x" % register)
             self.reply([ACK])
         elif op == RXREG:
-            self.say("rxreg 0x%08x" % int.from_bytes(c[1:5], "little"))
-            self.reply(bytes([RXREG]) + self.regs.get(int.from_bytes(c[1:5], "little"), bytes(4)))
+            self.say("rxreg 0x%08x" % register)
+            self.reply(bytes([RXREG]) + self.regs.get(register, bytes(4)))
         elif op == EOT:
             if self.transfer is not None and self.transfer[0] is not None:
                 self.say("program 0x%06x x %d frames" % (self.transfer[0], self.transfer[1]))
