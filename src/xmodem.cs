@@ -154,10 +154,10 @@ namespace MP_IMAGE_TOOL
                         writeByte(NAK);
                         continue;
                     }
-                    else if (xbuff[1] < expected_packetnum)
+                    else if (xbuff[1] < expected_packetnum || xbuff[1] == (byte)(expected_packetnum - 1))
                     {
-                        // A lower packet number repeats a frame already stored, so it gets ACK
-                        // without being written again.
+                        // A lower packet number, or 255 once the expected one has wrapped to 0,
+                        // repeats a frame already stored, so it gets ACK without being written again.
                         Console.WriteLine("duplicate frame");
                         while (port.BytesToRead != 0)
                         {
@@ -215,11 +215,17 @@ namespace MP_IMAGE_TOOL
                 else if (rx_ch == CAN)
                 {
                     Console.WriteLine("rx CAN");
-                    if (port.ReadByte() == CAN)
+                    try
                     {
-                        port.DiscardInBuffer();
-                        writeByte(ACK);
-                        return dl_mem.ToArray();
+                        if (port.ReadByte() == CAN)
+                        {
+                            port.DiscardInBuffer();
+                            writeByte(ACK);
+                            return dl_mem.ToArray();
+                        }
+                    }
+                    catch (System.TimeoutException te)
+                    {
                     }
                 }
                 else if (rx_ch == NAK)
@@ -249,8 +255,16 @@ namespace MP_IMAGE_TOOL
             retry = 0;
             for (retry = 0; retry < 16; retry++)
             {
-                // Drains everything pending and looks only at the last byte read. When nothing is
-                // waiting, c keeps its value from before.
+                // Waits up to the port's read timeout for a byte (c is -1 when none comes), then
+                // drains everything pending and looks only at the last byte read.
+                try
+                {
+                    c = (int)port.ReadByte();
+                }
+                catch (System.TimeoutException te)
+                {
+                    c = -1;
+                }
                 while (port.BytesToRead != 0)
                 {
                     c = (int)port.ReadByte();
@@ -269,11 +283,17 @@ namespace MP_IMAGE_TOOL
                     }
                     if (c == CAN)
                     {
-                        if ((c = port.ReadByte()) == CAN)
+                        try
                         {
-                            writeByte(ACK);
-                            port.DiscardInBuffer();
-                            return -1;
+                            if ((c = port.ReadByte()) == CAN)
+                            {
+                                writeByte(ACK);
+                                port.DiscardInBuffer();
+                                return -1;
+                            }
+                        }
+                        catch (System.TimeoutException te)
+                        {
                         }
                     }
                 }
@@ -439,7 +459,14 @@ namespace MP_IMAGE_TOOL
             {
                 writeByte(EOT);
                 accurateWait(50);
-                c = (int)port.ReadByte();
+                try
+                {
+                    c = (int)port.ReadByte();
+                }
+                catch (System.TimeoutException te)
+                {
+                    c = -1;
+                }
                 if (c == ACK)
                 {
                     break;

@@ -44,11 +44,25 @@ namespace MP_IMAGE_TOOL.Tests
                 {
                     XModem modem = new XModem(port);
                     Assert.True(modem.EraseFlash(0x08010000, 1));
+                    // The board's request that came with the erase's ACK is dropped: the transmit
+                    // waits for the next one.
+                    port.DiscardInBuffer();
                     modem.XModemReset();
                     Assert.Equal(3072, modem.XmodemTransmit(image, image.Length, true, 0x08010000));
                     Assert.Equal(1, modem.endTrans());
                 }
                 Assert.Equal(image, ReadBack(ws.Port("COM3"), 0x08010000, image.Length));
+            }
+        }
+
+        [Fact]
+        public void EndTransGivesUpWhenTheDeviceNeverAcksEot()
+        {
+            // A new pseudo-terminal's master side: a port whose device never answers.
+            using (SerialPort port = Open("/dev/ptmx"))
+            {
+                port.ReadTimeout = 100;
+                Assert.Equal(-5, new XModem(port).endTrans());
             }
         }
 
