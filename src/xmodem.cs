@@ -19,7 +19,7 @@ namespace MP_IMAGE_TOOL
         /// </summary>
         byte get_baudrate_idx(int baud)
         {
-            for (byte i = 0; i < 35; i++)
+            for (byte i = 0; i < BAUDRATE_TABLE.Length; i++)
             {
                 if ((UInt32)baud == BAUDRATE_TABLE[i])
                 {
@@ -714,7 +714,7 @@ namespace MP_IMAGE_TOOL
 
             port.DiscardInBuffer();
 
-            writeByte(0x21);
+            writeByte(READSTATUS);
             writeByte(cmd);
             writeByte(len);
             while (true)
@@ -722,7 +722,7 @@ namespace MP_IMAGE_TOOL
                 try
                 {
                     rx_ch = (byte)port.ReadByte();
-                    if (rx_ch == 0x21) break;
+                    if (rx_ch == READSTATUS) break;
                 }
                 catch (Exception e)
                 {
@@ -760,7 +760,7 @@ namespace MP_IMAGE_TOOL
                 }
             }
             port.DiscardInBuffer();
-            writeByte(0x26);
+            writeByte(WRITESTATUS);
             writeByte(cmd);
             writeByte(len);
             // A len of 1 sends one value byte; any other len sends two, so val then needs at least
