@@ -21,7 +21,7 @@ namespace MP_IMAGE_TOOL
         {
             for (byte i = 0; i < BAUDRATE_TABLE.Length; i++)
             {
-                if ((UInt32)baud == BAUDRATE_TABLE[i])
+                if (baud == BAUDRATE_TABLE[i])
                 {
                     return i;
                 }
@@ -252,14 +252,13 @@ namespace MP_IMAGE_TOOL
         /// </summary>
         public int XmodemTransmit(byte[] src, int srcsz, bool use1K, uint addr)
         {
-            retry = 0;
             for (retry = 0; retry < 16; retry++)
             {
                 // Waits up to the port's read timeout for a byte (c is -1 when none comes), then
                 // drains everything pending and looks only at the last byte read.
                 try
                 {
-                    c = (int)port.ReadByte();
+                    c = port.ReadByte();
                 }
                 catch (System.TimeoutException te)
                 {
@@ -267,7 +266,7 @@ namespace MP_IMAGE_TOOL
                 }
                 while (port.BytesToRead != 0)
                 {
-                    c = (int)port.ReadByte();
+                    c = port.ReadByte();
                 }
                 if (c >= 0)
                 {
@@ -309,7 +308,7 @@ namespace MP_IMAGE_TOOL
         {
             if (isCRC)
             {
-                ushort crc1 = CRC16.CRC16_ccitt(buf, index, (int)sz);
+                ushort crc1 = CRC16.CRC16_ccitt(buf, index, sz);
                 // The CRC trailer is read high byte first. In sum mode the bytes add into a byte,
                 // so the sum wraps modulo 256.
                 ushort crc2 = Convert.ToUInt16(((buf[sz + index] << 8) + buf[sz + index + 1]));
@@ -400,7 +399,7 @@ namespace MP_IMAGE_TOOL
                             
                             try
                             {
-                                c = (int)port.ReadByte();
+                                c = port.ReadByte();
                             }
                             catch (System.TimeoutException te)
                             {
@@ -461,7 +460,7 @@ namespace MP_IMAGE_TOOL
                 accurateWait(50);
                 try
                 {
-                    c = (int)port.ReadByte();
+                    c = port.ReadByte();
                 }
                 catch (System.TimeoutException te)
                 {
@@ -482,8 +481,7 @@ namespace MP_IMAGE_TOOL
 
         public void writeByte(byte b)
         {
-            byte[] nByte = { 0 };
-            nByte[0] = b;
+            byte[] nByte = { b };
             port.Write(nByte, 0, 1);
         }
 
@@ -854,9 +852,7 @@ namespace MP_IMAGE_TOOL
             if (cks == 0) return 0xFFFFFFFF;
             else
             {
-                UInt32 check_result;
-                check_result = (UInt32)(rx_data[0] + (rx_data[1] << 8) + (rx_data[2] << 16) + (rx_data[3] << 24));
-                return check_result;
+                return (UInt32)(rx_data[0] + (rx_data[1] << 8) + (rx_data[2] << 16) + (rx_data[3] << 24));
             }
         }
 
@@ -931,7 +927,6 @@ namespace MP_IMAGE_TOOL
         public bool WriteReg(System.UInt32 address, UInt32 value)
         {
             byte rx_ch = 0; byte[] buff = new byte[9];
-            byte[] rx_data = new byte[1];
             int data_equle0 = 1;
             buff[0] = TXREG;
             buff[1] = (byte)((address) & 0xFF);
@@ -960,8 +955,8 @@ namespace MP_IMAGE_TOOL
             {
                 try
                 {
-                    rx_data[0] = (byte)port.ReadByte();
-                    if (rx_data[0] == ACK) break;
+                    rx_ch = (byte)port.ReadByte();
+                    if (rx_ch == ACK) break;
                 }
                 catch (Exception e)
                 {
