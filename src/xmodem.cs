@@ -566,7 +566,7 @@ namespace MP_IMAGE_TOOL
         /// </summary>
         public bool Handshake()//true hand shake OK
         {
-            byte[] stx = new byte[2] { BAUDSET, BAUDCHK }; byte baud_idx;
+            byte[] baud_cmds = new byte[2] { BAUDSET, BAUDCHK }; byte baud_idx;
             try
             {
                 while (true) //wait for NAK
@@ -574,11 +574,11 @@ namespace MP_IMAGE_TOOL
                     if ((byte)port.ReadByte() == NAK)
                         break;
                 }
-                //send different stx to Tool for auto baud detect
+                //send BAUDSET to Tool for auto baud detect
                 if (baudrate != init_baud)
                 {
                     baud_idx = get_baudrate_idx(baudrate);
-                    port.Write(stx, 0, 1);
+                    port.Write(baud_cmds, 0, 1);
                     port.Write(new byte[1] { baud_idx }, 0, 1);
                     while (true) //wait for ACK
                     {
@@ -589,7 +589,7 @@ namespace MP_IMAGE_TOOL
                     UpdateBaudrate();
                 }
                 Thread.Sleep(20);
-                port.Write(stx, 1, 1);
+                port.Write(baud_cmds, 1, 1);
                 while (true) //wait for ACK
                 {
                     if ((byte)port.ReadByte() == ACK)
@@ -635,11 +635,11 @@ namespace MP_IMAGE_TOOL
                 port.DiscardOutBuffer();
                 writeBuffer(xmodemtx, 6);
                 // Dump frames are checked with the 8-bit sum, not CRC.
-                byte[] dmp_tx = XModemReceive(false);
-                if (dmp_tx != null)
+                byte[] dump = XModemReceive(false);
+                if (dump != null)
                 {
-                    Console.WriteLine("data_length:0x{0:x}", dmp_tx.Length);
-                    fs.Write(dmp_tx, 0, dmp_tx.Length);
+                    Console.WriteLine("data_length:0x{0:x}", dump.Length);
+                    fs.Write(dump, 0, dump.Length);
                 }
                 else
                 {
@@ -658,7 +658,7 @@ namespace MP_IMAGE_TOOL
             // Number of read timeouts tolerated while the erase runs: len_4k/10 + 1, so 25 gives 3
             // and anything under 10 gives 1. Bytes other than ACK are ignored without using up a
             // try.
-            uint count4 = len_4k / 10 == 0 ? 1 : (len_4k / 10) + 1;
+            uint timeouts_left = len_4k / 10 == 0 ? 1 : (len_4k / 10) + 1;
             byte rx_ch = 0;
             xmodemtx[0] = XMERASE;
             xmodemtx[1] = (byte)((address) & 0xFF);
@@ -681,7 +681,7 @@ namespace MP_IMAGE_TOOL
             }
             port.DiscardInBuffer();
             writeBuffer(xmodemtx, 6);
-            while (count4 != 0)
+            while (timeouts_left != 0)
             {
                 try
                 {
@@ -690,10 +690,10 @@ namespace MP_IMAGE_TOOL
                 }
                 catch (Exception e)
                 {
-                    count4--;
+                    timeouts_left--;
                 }
             }
-            if (count4 == 0) return false;
+            if (timeouts_left == 0) return false;
             else
             {
                 if (rx_ch == ACK) return true;
@@ -791,7 +791,7 @@ namespace MP_IMAGE_TOOL
         {
             byte[] xmodemtx = new byte[7]; byte rx_ch;
             byte[] rx_data = new byte[4];
-            uint cks; UInt32 check = 0;
+            uint timeouts_left; UInt32 received = 0;
 
             xmodemtx[0] = CHECKSUM;
             xmodemtx[1] = (byte)((address) & 0xFF);
@@ -818,8 +818,8 @@ namespace MP_IMAGE_TOOL
 
             // Timeouts tolerated while the device computes the sum, one per 2 MiB plus one. 5 MiB
             // gives 5/2+1 = 3, and under 2 MiB gives 1.
-            cks = ((imageLength / (1024 * 1024)) / (2)) == 0 ? 1 : ((imageLength / (1024 * 1024)) / (2)) + 1;
-            while (cks > 0)
+            timeouts_left = ((imageLength / (1024 * 1024)) / (2)) == 0 ? 1 : ((imageLength / (1024 * 1024)) / (2)) + 1;
+            while (timeouts_left > 0)
             {
                 try
                 {
@@ -828,28 +828,28 @@ namespace MP_IMAGE_TOOL
                 }
                 catch (Exception e)
                 {
-                    cks--;
+                    timeouts_left--;
                 }
             }
-            if (cks == 0) return 0xFFFFFFFF;
+            if (timeouts_left == 0) return 0xFFFFFFFF;
 
             // Up to five timeouts are tolerated across the four result bytes. They are assembled
             // low byte first.
-            cks = 5;
-            while (cks > 0)
+            timeouts_left = 5;
+            while (timeouts_left > 0)
             {
                 try
                 {
-                    rx_data[check] = (byte)port.ReadByte();
-                    check++;
-                    if (check == 4) break;
+                    rx_data[received] = (byte)port.ReadByte();
+                    received++;
+                    if (received == 4) break;
                 }
                 catch (Exception e)
                 {
-                    cks--;
+                    timeouts_left--;
                 }
             }
-            if (cks == 0) return 0xFFFFFFFF;
+            if (timeouts_left == 0) return 0xFFFFFFFF;
             else
             {
                 return (UInt32)(rx_data[0] + (rx_data[1] << 8) + (rx_data[2] << 16) + (rx_data[3] << 24));
@@ -865,9 +865,9 @@ namespace MP_IMAGE_TOOL
 
             byte rx_ch = 0; byte[] buff = new byte[5];
             byte[] data = new byte[4];
-            // data_equle0 starts at 1, so a single timeout while reading the value bytes fails the
-            // call.
-            int data_equle0 = 1; int count = 0;
+            // timeouts_left starts at 1, so a single timeout while reading the value bytes fails
+            // the call.
+            int timeouts_left = 1; int count = 0;
             buff[0] = RXREG;
             buff[1] = (byte)((address) & 0xFF);
             buff[2] = (byte)(((address) & 0xFFFF) >> 8);
@@ -899,7 +899,7 @@ namespace MP_IMAGE_TOOL
                     return false;
                 }
             }
-            while (data_equle0 != 0)
+            while (timeouts_left != 0)
             {
                 try
                 {
@@ -909,10 +909,10 @@ namespace MP_IMAGE_TOOL
                 }
                 catch (Exception e)
                 {
-                    data_equle0--;
+                    timeouts_left--;
                 }
             }
-            if (data_equle0 == 0) return false;
+            if (timeouts_left == 0) return false;
             else
             {
                 value = (UInt32)(data[0] + (data[1] << 8) + (data[2] << 16) + (data[3] << 24));
@@ -927,7 +927,7 @@ namespace MP_IMAGE_TOOL
         public bool WriteReg(System.UInt32 address, UInt32 value)
         {
             byte rx_ch = 0; byte[] buff = new byte[9];
-            int data_equle0 = 1;
+            int timeouts_left = 1;
             buff[0] = TXREG;
             buff[1] = (byte)((address) & 0xFF);
             buff[2] = (byte)(((address) & 0xFFFF) >> 8);
@@ -951,7 +951,7 @@ namespace MP_IMAGE_TOOL
             }
             port.DiscardInBuffer();
             writeBuffer(buff, 9);
-            while (data_equle0 != 0)
+            while (timeouts_left != 0)
             {
                 try
                 {
@@ -960,10 +960,10 @@ namespace MP_IMAGE_TOOL
                 }
                 catch (Exception e)
                 {
-                    data_equle0--;
+                    timeouts_left--;
                 }
             }
-            if (data_equle0 == 0)
+            if (timeouts_left == 0)
             {
                 return false;
             }
