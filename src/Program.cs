@@ -85,9 +85,6 @@ namespace MP_IMAGE_TOOL
                     }
                     else if (args[1] == "setting")
                     {
-                        // Copied to a local before printing, as the savelog branch below also
-                        // does.
-                        bool save_log = form1.save_log;
                         // The chip is reported from the menu checks: Z first, then D, and Z2
                         // whenever neither of the others is checked.
                         Console.WriteLine("CHIP:            " + (form1.amebaZToolStripMenuItem.Checked ? form1.amebaZToolStripMenuItem.Text : form1.amebaDToolStripMenuItem.Checked ? form1.amebaDToolStripMenuItem.Text : form1.amebaZ2ToolStripMenuItem.Text));
@@ -99,7 +96,7 @@ namespace MP_IMAGE_TOOL
                         Console.WriteLine("SKIP SYSTEM:     " + form1.checkBox_SkipSys.Checked.ToString());
                         Console.WriteLine("SKIP WIFI:       " + form1.checkBox_SkipWifi.Checked.ToString());
                         Console.WriteLine("VERIFICATION:    " + form1.checkBox_Verification.Checked.ToString());
-                        Console.WriteLine("SAVELOG:         " + save_log.ToString());
+                        Console.WriteLine("SAVELOG:         " + form1.save_log.ToString());
 
                     }
                     else
@@ -212,8 +209,6 @@ namespace MP_IMAGE_TOOL
                                         return;
                                     }
                                 }
-                                // Redundant with the using block, which closes the reader anyway.
-                                sr.Close();
                             }
                         }
                     }
@@ -294,12 +289,11 @@ namespace MP_IMAGE_TOOL
                     }
                     else if (args[1] == "length")
                     {
-                        UInt32 len = 0;
                         try
                         {
                             // Length is parsed as hex only to validate it; the parsed value is
                             // discarded.
-                            len = Convert.ToUInt32(args[2], 16);
+                            Convert.ToUInt32(args[2], 16);
                         }
                         catch
                         {
@@ -312,9 +306,7 @@ namespace MP_IMAGE_TOOL
                     }
                     else if (args[1] == "baudrate")
                     {
-                        // The initial 1500000 is overwritten by a successful parse and never
-                        // reaches the form on failure.
-                        Int32 br = 1500000;
+                        Int32 br;
                         try
                         {
                             br = Convert.ToInt32(args[2], 10);
@@ -371,8 +363,7 @@ namespace MP_IMAGE_TOOL
                     {
                         form1.save_log = Convert.ToBoolean(args[2]);
                         form1.SaveIniFile();
-                        bool savelog = form1.save_log;
-                        Console.WriteLine("SAVELOG:    " + savelog.ToString());
+                        Console.WriteLine("SAVELOG:    " + form1.save_log.ToString());
                     }
                     else if (args[1] == "chip" && (args[2] == "amebaz" || args[2] == "amebad" || args[2] == "amebaz2"))
                     {
